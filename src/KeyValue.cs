@@ -1,0 +1,78 @@
+using System;
+using System.Security.Principal;
+using Microsoft.Win32;
+using System.Security.AccessControl;
+using System.Security.Permissions;
+
+namespace Sync64bitSupport
+{
+    /// <summary>
+    /// Copies registry values from one HKLM path to another under the same root key.
+    /// </summary>
+    class KeyValue
+    {
+
+        /// <summary>
+        /// Copies only the default value of the version's subkey. If the source key is missing,
+        /// OpenSubKey returns null and the next line throws.
+        /// </summary>
+        public void SampleFolder(string VersionNo, string SampleFolder32, string SampleFolder64)
+        {
+            string stringValue = "";
+            SampleFolder32 = (SampleFolder32 + @"\" + VersionNo);
+            SampleFolder64 = (SampleFolder64 + @"\" + VersionNo);
+            RegistryKey mainKey64 = Registry.LocalMachine;
+            RegistryKey subKey32 = mainKey64.OpenSubKey(SampleFolder32);
+            // "".ToUpper() is still the empty name, which means the key's default value.
+            stringValue = (string)subKey32.GetValue("".ToUpper());
+            Console.WriteLine("Name: defalut \nValue :" + stringValue);
+            RegistryKey subKey64 = mainKey64.CreateSubKey(@"" + SampleFolder64);
+            subKey64.SetValue("".ToUpper(), stringValue);
+            string msg = "";
+            // msg is empty here, so the += adds nothing twice; one entry is appended.
+            msg += msg + Environment.NewLine + "Name: default"
+                  + Environment.NewLine + "Value: " + stringValue;
+            Program.loggingmsg = Program.loggingmsg + msg + Environment.NewLine;
+
+
+        }
+        /// <summary>
+        /// Copies every value of the source key as a string, whatever its kind. Non-string kinds
+        /// make the cast throw, and the loop stops at that value.
+        /// </summary>
+        public void keyvalue(string studioVersion32, string studioVersion64)
+        {
+            RegistryKey rootkey32 = Registry.LocalMachine.OpenSubKey(studioVersion32);
+            string[] getValueNames;
+            getValueNames = rootkey32.GetValueNames();
+            foreach (string nameColl in getValueNames)
+            {
+                RegistryValueKind regKind = rootkey32.GetValueKind(nameColl);
+                // CreateSubKey opens the key if it already exists, so rerunning overwrites the
+                // earlier values instead of failing.
+                RegistryKey key64 = Registry.LocalMachine.CreateSubKey(@"" + studioVersion64);
+                string value = (string)rootkey32.GetValue(nameColl.ToString());
+                key64.SetValue(nameColl, value);
+                // A value name of "" is the key's default value.
+                if (nameColl == "")
+                    Console.WriteLine("Key Name: default" + "\nValues: " + value);
+                else if (value.Length != 1 && value.Length != 0)
+                    Console.WriteLine("Key Name: " + nameColl + "\nValues: " + value);
+                else
+                    Console.WriteLine("\nKey Name: " + nameColl);
+                string sValue = "Name :" + nameColl.ToString();
+                if (nameColl == "")
+                    sValue = "Name: default";
+                // A null value from GetValue does not match "" and goes to the "value:" branch.
+                if (value == "")
+                    sValue = sValue + Environment.NewLine + "Value: null";
+                else
+                    sValue = sValue + Environment.NewLine + "value: " + value;
+                Program.loggingmsg = Program.loggingmsg + sValue + Environment.NewLine;
+            }
+
+
+
+        }
+    }
+}
