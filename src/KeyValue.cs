@@ -37,8 +37,8 @@ namespace Sync64bitSupport
 
         }
         /// <summary>
-        /// Copies every value of the source key as a string, whatever its kind. Non-string kinds
-        /// make the cast throw, and the loop stops at that value.
+        /// Copies every value of the source key with the kind it was read with; the text printed
+        /// and logged for each value is that value as a string.
         /// </summary>
         public void keyvalue(string studioVersion32, string studioVersion64)
         {
@@ -51,8 +51,9 @@ namespace Sync64bitSupport
                 // CreateSubKey opens the key if it already exists, so rerunning overwrites the
                 // earlier values instead of failing.
                 RegistryKey key64 = Registry.LocalMachine.CreateSubKey(@"" + studioVersion64);
-                string value = (string)rootkey32.GetValue(nameColl.ToString());
-                key64.SetValue(nameColl, value);
+                object data = rootkey32.GetValue(nameColl.ToString());
+                key64.SetValue(nameColl, data, regKind);
+                string value = data?.ToString();
                 // A value name of "" is the key's default value.
                 if (nameColl == "")
                     Console.WriteLine("Key Name: default" + "\nValues: " + value);

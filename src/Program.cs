@@ -263,9 +263,8 @@ namespace Sync64bitSupport
             return installed;
         }
         /// <summary>
-        /// Picks the runtime by the last matching NDP subkey in enumeration order. A later v2.0
-        /// entry clears an earlier v3.5 match, so "highest" depends on the order the subkeys come
-        /// back in.
+        /// Picks 3.5 when NDP lists v3.5, else 2.0 when it lists a v2.0.x subkey, whatever the
+        /// order the subkeys come back in.
         /// </summary>
         public static void GetHighestFrameworkVersion(string NDPpath, string esVersion, string installed32)
         {
@@ -283,7 +282,6 @@ namespace Sync64bitSupport
                 if (((gName[0] == 'v' && gName[1] == '2') && (gName[2] == '.' && gName[3] == '0')))
                 {
                     framework20 = true;
-                    framework35 = false;
                     dotnetframeworkVersion = gName;
                 }
                 if (gName == "v3.5")
