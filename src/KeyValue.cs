@@ -28,6 +28,8 @@ namespace Sync64bitSupport
             Console.WriteLine("Name: defalut \nValue :" + stringValue);
             RegistryKey subKey64 = mainKey64.CreateSubKey(@"" + SampleFolder64);
             subKey64.SetValue("".ToUpper(), stringValue);
+            subKey32.Close();
+            subKey64.Close();
             string msg = "";
             // msg is empty here, so the += adds nothing twice; one entry is appended.
             msg += msg + Environment.NewLine + "Name: default"
@@ -53,6 +55,7 @@ namespace Sync64bitSupport
                 RegistryKey key64 = Registry.LocalMachine.CreateSubKey(@"" + studioVersion64);
                 object data = rootkey32.GetValue(nameColl.ToString());
                 key64.SetValue(nameColl, data, regKind);
+                key64.Close();
                 string value = data?.ToString();
                 // A value name of "" is the key's default value.
                 if (nameColl == "")
@@ -71,6 +74,7 @@ namespace Sync64bitSupport
                     sValue = sValue + Environment.NewLine + "value: " + value;
                 Program.loggingmsg = Program.loggingmsg + sValue + Environment.NewLine;
             }
+            rootkey32.Close();
 
 
 

@@ -49,6 +49,7 @@ namespace Sync64bitSupport
                         string Path = "InstalledVersions";
                         RegistryKey key = Registry.LocalMachine.OpenSubKey(installedVersion32 + Path);
                         string[] ChildeKey = key.GetSubKeyNames();
+                        key.Close();
                         bool installed = false;
                         foreach (string gName in ChildeKey)
                         {
@@ -104,6 +105,7 @@ namespace Sync64bitSupport
             // A null key here throws outside the try, and that propagates to Main's handler.
             RegistryKey key = Registry.LocalMachine.OpenSubKey(sampleFolder32 + Path);
             string[] ChildeKey = key.GetSubKeyNames();
+            key.Close();
             key = Registry.LocalMachine.CreateSubKey(samplefolder64);
             try
             {
@@ -147,6 +149,7 @@ namespace Sync64bitSupport
             catch (Exception ex)
             {
                 DisplayException(ex);
+                key?.Close();
                 string copyPath = sampleFolder32 + Path;
                 // Unlike the other handlers, this writes straight to the log file. Main later
                 // appends its own log to that file rather than overwriting it.
@@ -323,12 +326,13 @@ namespace Sync64bitSupport
             {
                 string studioFramework20 = studioPath + @"\assemblies\" + framework;
                 Console.WriteLine("\nThe installed path of given Essential Studio: \n" + studioFramework20 + "\n");
+                RegistryKey subkey = null;
                 try
                 {
                     if (System.IO.Directory.Exists(studioFramework20))
                     {
                          string netFameworkPath = @"SOFTWARE\Wow6432Node\Microsoft\.NETFramework\";
-                        RegistryKey subkey = Registry.LocalMachine.OpenSubKey(netFameworkPath);
+                        subkey = Registry.LocalMachine.OpenSubKey(netFameworkPath);
                         
                         string[] keyName = subkey.GetSubKeyNames();
                         foreach (string gName in keyName)
@@ -352,6 +356,7 @@ namespace Sync64bitSupport
                 catch(Exception ex)
                 {
                     DisplayException(ex);
+                    subkey?.Close();
                     string copyPath = studioFramework20;
                     loggingmsg+= Logger.LogMessageFormat(copyPath, ex.StackTrace, "Not Found");
                 }
