@@ -23,16 +23,13 @@ namespace Sync64bitSupport
             SampleFolder64 = (SampleFolder64 + @"\" + VersionNo);
             RegistryKey mainKey64 = Registry.LocalMachine;
             RegistryKey subKey32 = mainKey64.OpenSubKey(SampleFolder32);
-            // "".ToUpper() is still the empty name, which means the key's default value.
-            stringValue = (string)subKey32.GetValue("".ToUpper());
+            stringValue = (string)subKey32.GetValue("");
             Console.WriteLine("Name: defalut \nValue :" + stringValue);
-            RegistryKey subKey64 = mainKey64.CreateSubKey(@"" + SampleFolder64);
-            subKey64.SetValue("".ToUpper(), stringValue);
+            RegistryKey subKey64 = mainKey64.CreateSubKey(SampleFolder64);
+            subKey64.SetValue("", stringValue);
             subKey32.Close();
             subKey64.Close();
-            string msg = "";
-            // msg is empty here, so the += adds nothing twice; one entry is appended.
-            msg += msg + Environment.NewLine + "Name: default"
+            string msg = Environment.NewLine + "Name: default"
                   + Environment.NewLine + "Value: " + stringValue;
             Program.loggingmsg = Program.loggingmsg + msg + Environment.NewLine;
 
@@ -52,8 +49,8 @@ namespace Sync64bitSupport
                 RegistryValueKind regKind = rootkey32.GetValueKind(nameColl);
                 // CreateSubKey opens the key if it already exists, so rerunning overwrites the
                 // earlier values instead of failing.
-                RegistryKey key64 = Registry.LocalMachine.CreateSubKey(@"" + studioVersion64);
-                object data = rootkey32.GetValue(nameColl.ToString());
+                RegistryKey key64 = Registry.LocalMachine.CreateSubKey(studioVersion64);
+                object data = rootkey32.GetValue(nameColl);
                 key64.SetValue(nameColl, data, regKind);
                 key64.Close();
                 string value = data?.ToString();
@@ -64,7 +61,7 @@ namespace Sync64bitSupport
                     Console.WriteLine("Key Name: " + nameColl + "\nValues: " + value);
                 else
                     Console.WriteLine("\nKey Name: " + nameColl);
-                string sValue = "Name :" + nameColl.ToString();
+                string sValue = "Name :" + nameColl;
                 if (nameColl == "")
                     sValue = "Name: default";
                 // A null value from GetValue does not match "" and goes to the "value:" branch.

@@ -39,11 +39,9 @@ namespace Sync64bitSupport
 
         public static string LogMessageFormat(string message, string stackTrace, string Action)
         {
-            string logMessage = "";
-            logMessage = DateTime.Now.ToString() + Environment.NewLine + "*************************************************************************************************" + Environment.NewLine +
+            return DateTime.Now.ToString() + Environment.NewLine + "*************************************************************************************************" + Environment.NewLine +
                          "Action : " + Action + Environment.NewLine + "Message : " + message + Environment.NewLine +
                          "StackTrace : " + stackTrace + Environment.NewLine + "*************************************************************************************************" + Environment.NewLine;
-            return logMessage;
         }
 
         /// <summary>

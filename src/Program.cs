@@ -45,7 +45,7 @@ namespace Sync64bitSupport
 
 
                         string esVersion = args[0];
-                        bool ischeck = versionCheck(args[0]);
+                        versionCheck(args[0]);
                         string Path = "InstalledVersions";
                         RegistryKey key = Registry.LocalMachine.OpenSubKey(installedVersion32 + Path);
                         string[] ChildeKey = key.GetSubKeyNames();
@@ -86,7 +86,7 @@ namespace Sync64bitSupport
             catch (Exception ex)
             {
                 DisplayException(ex);
-                loggingmsg+=Logger.LogMessageFormat("Synfusion Essentialstudio product Key from Registry", ex.StackTrace, "Not Copied ").ToString();
+                loggingmsg+=Logger.LogMessageFormat("Synfusion Essentialstudio product Key from Registry", ex.StackTrace, "Not Copied ");
             }
             loggingmsg = loggingmsg + Environment.NewLine + "*************************************************************************************************";
             Logger.LogWriter(loggingmsg);
@@ -124,7 +124,7 @@ namespace Sync64bitSupport
                                 char chr = gName[2];
                                 if (chr < '4')
                                 {
-                                    logMsg = "Synfusion Essentialstudio v" + gName.ToString() + " key values from " + sampleFolder32 + "/" + Path;
+                                    logMsg = "Synfusion Essentialstudio v" + gName + " key values from " + sampleFolder32 + "/" + Path;
                                     loggingmsg += logMsg;
                                     Console.WriteLine(samplefolder64);
                                     keyValue.SampleFolder(gName, sampleFolder32 + Path, sampleFolder64);
@@ -134,7 +134,7 @@ namespace Sync64bitSupport
                             }
                             else
                             {
-                                logMsg = "Synfusion Essentialstudio v" + gName.ToString() + " key values from " + sampleFolder32 + "/" + Path;
+                                logMsg = "Synfusion Essentialstudio v" + gName + " key values from " + sampleFolder32 + "/" + Path;
                                 loggingmsg += logMsg;
                                 Console.WriteLine(samplefolder64);
                                 keyValue.SampleFolder(gName, sampleFolder32 + Path, sampleFolder64);
@@ -192,7 +192,7 @@ namespace Sync64bitSupport
                                 if (chr < '4')
                                 {
 
-                                    logMsg = Environment.NewLine + "Synfusion Essentialstudio " + gName.ToString() + " key values from " + installedValue32;
+                                    logMsg = Environment.NewLine + "Synfusion Essentialstudio " + gName + " key values from " + installedValue32;
                                     loggingmsg = loggingmsg + logMsg + Environment.NewLine;
                                     Console.WriteLine(installedValue64);
                                     keyValue.keyvalue(installedValue32, installedValue64);
@@ -201,7 +201,7 @@ namespace Sync64bitSupport
                             }
                             else
                             {
-                                logMsg = Environment.NewLine + "Synfusion Essentialstudio " + gName.ToString() + " key values from " + installedValue32;
+                                logMsg = Environment.NewLine + "Synfusion Essentialstudio " + gName + " key values from " + installedValue32;
                                 loggingmsg = loggingmsg + logMsg + Environment.NewLine;
                                 Console.WriteLine(installedValue64);
                                 keyValue.keyvalue(installedValue32, installedValue64);
@@ -357,8 +357,7 @@ namespace Sync64bitSupport
                 {
                     DisplayException(ex);
                     subkey?.Close();
-                    string copyPath = studioFramework20;
-                    loggingmsg+= Logger.LogMessageFormat(copyPath, ex.StackTrace, "Not Found");
+                    loggingmsg+= Logger.LogMessageFormat(studioFramework20, ex.StackTrace, "Not Found");
                 }
 
             }
