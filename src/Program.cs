@@ -324,12 +324,12 @@ namespace Sync64bitSupport
             // An empty path means the version key has no default value, so nothing is registered.
             if (studioPath != string.Empty)
             {
-                string studioFramework20 = studioPath + @"\assemblies\" + framework;
-                Console.WriteLine("\nThe installed path of given Essential Studio: \n" + studioFramework20 + "\n");
+                string studioFrameworkPath = studioPath + @"\assemblies\" + framework;
+                Console.WriteLine("\nThe installed path of given Essential Studio: \n" + studioFrameworkPath + "\n");
                 RegistryKey subkey = null;
                 try
                 {
-                    if (System.IO.Directory.Exists(studioFramework20))
+                    if (System.IO.Directory.Exists(studioFrameworkPath))
                     {
                          string netFameworkPath = @"SOFTWARE\Wow6432Node\Microsoft\.NETFramework\";
                         subkey = Registry.LocalMachine.OpenSubKey(netFameworkPath);
@@ -342,14 +342,14 @@ namespace Sync64bitSupport
                             if (((gName[0] == 'v' && gName[1] == '2') && (gName[2] == '.' && gName[3] == '0')) && (gName[4] == '.'))
                             {
                                 frameworkValue = netFameworkPath + gName + @"\AssemblyFoldersEx\Syncfusion Essential Studio " + framework;
-                                RegistryKey framework20Value = Registry.LocalMachine.CreateSubKey(frameworkValue);
-                                framework20Value.SetValue("", studioFramework20);
-                                framework20Value.Close();
+                                RegistryKey assemblyFolderKey = Registry.LocalMachine.CreateSubKey(frameworkValue);
+                                assemblyFolderKey.SetValue("", studioFrameworkPath);
+                                assemblyFolderKey.Close();
                             }
                         }
-                        Console.WriteLine("Copied the given Essentail studio installed path of {0} to 64-bit {1}", studioFramework20, frameworkValue);
+                        Console.WriteLine("Copied the given Essentail studio installed path of {0} to 64-bit {1}", studioFrameworkPath, frameworkValue);
                         loggingmsg = loggingmsg + Environment.NewLine + "The Studio version "
-                                    + studioFramework20 + " is writtn to " + frameworkValue + Environment.NewLine;
+                                    + studioFrameworkPath + " is writtn to " + frameworkValue + Environment.NewLine;
                         subkey.Close();
                     }
                 }
@@ -357,7 +357,7 @@ namespace Sync64bitSupport
                 {
                     DisplayException(ex);
                     subkey?.Close();
-                    loggingmsg+= Logger.LogMessageFormat(studioFramework20, ex.StackTrace, "Not Found");
+                    loggingmsg+= Logger.LogMessageFormat(studioFrameworkPath, ex.StackTrace, "Not Found");
                 }
 
             }
