@@ -96,17 +96,17 @@ namespace Sync64bitSupport
         /// Versions starting with '7' are copied only when their third character is below '4', so
         /// 7.3.x is copied and 7.4.x is not.
         /// </summary>
-        public static void SampleFolderkey(string sampleFolder32, string samplefolder64)
+        public static void SampleFolderkey(string installedVersion32, string installedVersion64)
         {
             string Path = "SamplesFolder";
             loggingmsg = loggingmsg + Environment.NewLine + "Sample Fodlers" + Environment.NewLine + Environment.NewLine;
             string sampleFolder64;
             KeyValue keyValue = new KeyValue();
             // A null key here throws outside the try, and that propagates to Main's handler.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(sampleFolder32 + Path);
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(installedVersion32 + Path);
             string[] ChildeKey = key.GetSubKeyNames();
             key.Close();
-            key = Registry.LocalMachine.CreateSubKey(samplefolder64);
+            key = Registry.LocalMachine.CreateSubKey(installedVersion64);
             try
             {
                 if (key != null)
@@ -115,7 +115,7 @@ namespace Sync64bitSupport
                     {
                         bool ischeck = versionCheck(gName);
                         char verValue = gName[0];
-                        sampleFolder64 = samplefolder64 + Path + "\\";
+                        sampleFolder64 = installedVersion64 + Path + "\\";
                         string logMsg = "";
                         if (ischeck)
                         {
@@ -124,20 +124,20 @@ namespace Sync64bitSupport
                                 char chr = gName[2];
                                 if (chr < '4')
                                 {
-                                    logMsg = "Synfusion Essentialstudio v" + gName + " key values from " + sampleFolder32 + "/" + Path;
+                                    logMsg = "Synfusion Essentialstudio v" + gName + " key values from " + installedVersion32 + "/" + Path;
                                     loggingmsg += logMsg;
-                                    Console.WriteLine(samplefolder64);
-                                    keyValue.SampleFolder(gName, sampleFolder32 + Path, sampleFolder64);
+                                    Console.WriteLine(installedVersion64);
+                                    keyValue.SampleFolder(gName, installedVersion32 + Path, sampleFolder64);
                                     Console.WriteLine("Copied SampleFolder of Essential Studio v{0}", gName);
 
                                 }
                             }
                             else
                             {
-                                logMsg = "Synfusion Essentialstudio v" + gName + " key values from " + sampleFolder32 + "/" + Path;
+                                logMsg = "Synfusion Essentialstudio v" + gName + " key values from " + installedVersion32 + "/" + Path;
                                 loggingmsg += logMsg;
-                                Console.WriteLine(samplefolder64);
-                                keyValue.SampleFolder(gName, sampleFolder32 + Path, sampleFolder64);
+                                Console.WriteLine(installedVersion64);
+                                keyValue.SampleFolder(gName, installedVersion32 + Path, sampleFolder64);
 
                             }
                         }
@@ -150,7 +150,7 @@ namespace Sync64bitSupport
             {
                 DisplayException(ex);
                 key?.Close();
-                string copyPath = sampleFolder32 + Path;
+                string copyPath = installedVersion32 + Path;
                 // Unlike the other handlers, this writes straight to the log file. Main later
                 // appends its own log to that file rather than overwriting it.
                 Logger.LogWriter(Logger.LogMessageFormat(copyPath, ex.StackTrace, "Not Found"));
