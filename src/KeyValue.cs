@@ -21,11 +21,10 @@ namespace Sync64bitSupport
             string stringValue = "";
             SampleFolder32 = (SampleFolder32 + @"\" + VersionNo);
             SampleFolder64 = (SampleFolder64 + @"\" + VersionNo);
-            RegistryKey mainKey64 = Registry.LocalMachine;
-            RegistryKey subKey32 = mainKey64.OpenSubKey(SampleFolder32);
+            RegistryKey subKey32 = Registry.LocalMachine.OpenSubKey(SampleFolder32);
             stringValue = (string)subKey32.GetValue("");
             Console.WriteLine("Name: defalut \nValue :" + stringValue);
-            RegistryKey subKey64 = mainKey64.CreateSubKey(SampleFolder64);
+            RegistryKey subKey64 = Registry.LocalMachine.CreateSubKey(SampleFolder64);
             subKey64.SetValue("", stringValue);
             subKey32.Close();
             subKey64.Close();
@@ -42,27 +41,27 @@ namespace Sync64bitSupport
         public void keyvalue(string studioVersion32, string studioVersion64)
         {
             RegistryKey rootkey32 = Registry.LocalMachine.OpenSubKey(studioVersion32);
-            string[] getValueNames;
-            getValueNames = rootkey32.GetValueNames();
-            foreach (string nameColl in getValueNames)
+            string[] valueNames;
+            valueNames = rootkey32.GetValueNames();
+            foreach (string valueName in valueNames)
             {
-                RegistryValueKind regKind = rootkey32.GetValueKind(nameColl);
+                RegistryValueKind regKind = rootkey32.GetValueKind(valueName);
                 // CreateSubKey opens the key if it already exists, so rerunning overwrites the
                 // earlier values instead of failing.
                 RegistryKey key64 = Registry.LocalMachine.CreateSubKey(studioVersion64);
-                object data = rootkey32.GetValue(nameColl);
-                key64.SetValue(nameColl, data, regKind);
+                object data = rootkey32.GetValue(valueName);
+                key64.SetValue(valueName, data, regKind);
                 key64.Close();
                 string value = data?.ToString();
                 // A value name of "" is the key's default value.
-                if (nameColl == "")
+                if (valueName == "")
                     Console.WriteLine("Key Name: default" + "\nValues: " + value);
                 else if (value.Length != 1 && value.Length != 0)
-                    Console.WriteLine("Key Name: " + nameColl + "\nValues: " + value);
+                    Console.WriteLine("Key Name: " + valueName + "\nValues: " + value);
                 else
-                    Console.WriteLine("\nKey Name: " + nameColl);
-                string sValue = "Name :" + nameColl;
-                if (nameColl == "")
+                    Console.WriteLine("\nKey Name: " + valueName);
+                string sValue = "Name :" + valueName;
+                if (valueName == "")
                     sValue = "Name: default";
                 // A null value from GetValue does not match "" and goes to the "value:" branch.
                 if (value == "")
